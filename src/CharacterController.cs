@@ -59,11 +59,12 @@ public class CharacterController : MonoBehaviour
             lastClickTime = Time.time;
         }
 
-        // While the button is held, the destination follows the cursor every frame at run speed.
+        // While the button is held, the destination follows the cursor every frame at the speed
+        // that the press chose.
         if (Input.GetMouseButton(1))
         {
             isHoldingButton = true;
-            MoveToClickPoint(true);
+            MoveToClickPoint(agent.speed != normalSpeed);
         }
         else
         {
@@ -153,12 +154,8 @@ public class CharacterController : MonoBehaviour
 
     void StartAttacking()
     {
-        // Damage goes to currentTarget, which falls back to the nearest Enemy-tagged object and
-        // need not be the clicked one.
-        if (currentTarget == null)
-        {
-            currentTarget = GetClosestEnemy();
-        }
+        // Damage goes to the clicked enemy.
+        currentTarget = targetEnemy;
 
         if (currentTarget == null)
         {

@@ -96,7 +96,7 @@ public class JobTests
     }
 
     [Fact]
-    public void RightClickRunsThereAHeldButtonFollowsTheCursorAndAMissChangesNothing()
+    public void RightClickRunsThereADoubleClickWalksAHeldButtonFollowsAndAMissChangesNothing()
     {
         var hero = Player.GetComponent<CharacterController>();
         var agent = Player.GetComponent<NavMeshAgent>();
@@ -108,10 +108,13 @@ public class JobTests
         Near(new Vector3(0f, 0f, -5f), Player.transform.position);
 
         Aim(new Vector3(0f, 0f, 5f));
-        Run("press 1", "wait 10");
+        Run("press 1", "release 1", "wait 1", "press 1", "wait 10");
+        Assert.Equal(hero.normalSpeed, agent.speed);
+        Assert.True(Flag(Player, "isWalking"));
         Aim(new Vector3(5f, 0f, -5f));
-        Run("wait 1", "release 1", "wait 120");
+        Run("wait 1", "release 1", "wait 300");
         Near(new Vector3(5f, 0f, -5f), Player.transform.position);
+        Assert.Equal(hero.normalSpeed, agent.speed);
 
         Run("mouse 400 599", "press 1", "release 1", "wait 60");
         Near(new Vector3(5f, 0f, -5f), Player.transform.position);
@@ -119,12 +122,14 @@ public class JobTests
     }
 
     [Fact]
-    public void RightClickOnAnEnemyHitsItEveryFifthOfASecondUntilItDies()
+    public void RightClickOnAnEnemyHitsThatOneEveryFifthOfASecondUntilItDies()
     {
         Player.GetComponent<CharacterStats>().armor = 1000;
         GameObject enemy = Enemy;
         enemy.transform.position = new Vector3(-1.2f, 0f, -0.6f);
         var stats = enemy.GetComponent<CharacterStats>();
+        GameObject nearer = UnityEngine.Object.Instantiate(enemy, new Vector3(0.7f, 0f, 0.7f), Quaternion.identity);
+        Run("wait 1");
 
         RightClick(enemy.transform.position);
         Assert.True(Flag(Player, "isAttacking"));
@@ -135,6 +140,7 @@ public class JobTests
         Run("wait 120");
         Assert.False(enemy.activeSelf);
         Assert.False(Flag(Player, "isAttacking"));
+        Assert.Equal(100, nearer.GetComponent<CharacterStats>().currentHealth);
     }
 
     [Fact]
