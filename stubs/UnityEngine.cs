@@ -19,7 +19,7 @@ namespace UnityEngine
         public HeaderAttribute(string header) { }
     }
 
-    public enum KeyCode { None, Alpha1, Alpha2 }
+    public enum KeyCode { Alpha1, Alpha2 }
 
     public struct Vector3
     {
