@@ -128,8 +128,8 @@ public static class Program
 
     static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
 
-    // Each active object with its position and screen pixel (if in front of the near plane), the animator flags that are on, its
-    // health bar's value and its label's text.
+    // Each active object with its position and screen pixel (if in front of the near plane), the
+    // animator flags that are on, its health bar's value and its label's text.
     static void Show()
     {
         Camera camera = Camera.main;
