@@ -185,14 +185,14 @@ public class CharacterController : MonoBehaviour
                 // Movement is halted while attacking, and StopAttacking resumes it.
                 agent.isStopped = true;
 
-                // Rotate to face the target smoothly
-                if (targetEnemy != null)
-                {
-                    Quaternion targetRotation = Quaternion.LookRotation((targetEnemy.position - transform.position).normalized);
-                    transform.rotation = Quaternion.Slerp(transform.rotation, targetRotation, Time.deltaTime * 5f);
-                }
-
                 attackTimer = 1f / attackSpeed;
+            }
+
+            // Rotate to face the target smoothly
+            if (targetEnemy != null)
+            {
+                Quaternion targetRotation = Quaternion.LookRotation((targetEnemy.position - transform.position).normalized);
+                transform.rotation = Quaternion.Slerp(transform.rotation, targetRotation, Time.deltaTime * 5f);
             }
         }
         else

@@ -184,6 +184,13 @@ public class EnemyController : MonoBehaviour
 
     private void ReturnToSpawnPosition()
     {
+        // Halts the enemy once it is home, whichever branch sent it.
+        if (Vector3.Distance(transform.position, spawnPosition) <= stoppingDistance)
+        {
+            StopReturningToSpawn();
+            return;
+        }
+
         isReturningToSpawn = true;
         navMeshAgent.isStopped = false;
         navMeshAgent.SetDestination(spawnPosition);

@@ -10,8 +10,7 @@ public class SpawnController : MonoBehaviour
     public float respawnTime = 60f;
     private GameObject currentSpawnedObject;
     /// <summary>
-    /// Zero means no death has been recorded. If the object is destroyed instead, this stays zero
-    /// and a replacement spawns once Time.time reaches respawnTime.
+    /// Zero means no death has been recorded. A destroyed object is recorded the same way.
     /// </summary>
     private float deathTime = 0f;
 
@@ -28,10 +27,10 @@ public class SpawnController : MonoBehaviour
         if (currentSpawnedObject == null || IsObjectDead())
         {
             // Start counting time until respawn
-            if (IsObjectDead() && deathTime == 0f)
+            if (deathTime == 0f)
             {
-                // Recorded only once per death: dying at 100 seconds with respawnTime 60 spawns
-                // again at 160.
+                // Recorded only once per death or destroy: dying at 100 seconds with respawnTime 60
+                // spawns again at 160.
                 deathTime = Time.time;
             }
 
