@@ -35,14 +35,14 @@ public class CharacterController : MonoBehaviour
     void Update()
     {
         // Movement runs first, so an enemy picked by this frame's click is already in targetEnemy
-        // when attackStuff runs.
-        movingStaff();
-        attackStuff();
+        // when HandleAttack runs.
+        HandleMovement();
+        HandleAttack();
 
         UpdateAnimation();
     }
 
-    void movingStaff()
+    void HandleMovement()
     {
         if (Input.GetMouseButtonDown(1))
         {
@@ -72,7 +72,7 @@ public class CharacterController : MonoBehaviour
         }
     }
 
-    void attackStuff()
+    void HandleAttack()
     {
         if (targetEnemy != null)
         {
