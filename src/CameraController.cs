@@ -44,8 +44,8 @@ public class CameraController : MonoBehaviour
 
         // With distance 20, height 10 and angle 45, the offset from the target is about (-14.1,
         // 10, -14.1).
-        Vector3 worldPosition = (Vector3.forward * -m_Distance) + (Vector3.up * m_Height);
-        Vector3 rotatedVector = Quaternion.AngleAxis(m_Angle, Vector3.up) * worldPosition;
+        Vector3 localOffset = (Vector3.forward * -m_Distance) + (Vector3.up * m_Height);
+        Vector3 rotatedVector = Quaternion.AngleAxis(m_Angle, Vector3.up) * localOffset;
         Vector3 position = m_Target.position;
         Vector3 finalPosition = position + rotatedVector;
         transform.position = Vector3.SmoothDamp(transform.position, finalPosition, ref refVelocity, m_SmoothSpeed);
